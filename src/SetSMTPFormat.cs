@@ -97,18 +97,10 @@ namespace CheckLDAP
                         {
                             if (str.ToUpper().Contains("CN="))
                             {
-                                // IndexOf is case-sensitive, but the test above uppercases first.
-                                // A lowercase "cn=" passes the test and then gets -1 here. With
-                                // "cn=Jane Doe/o=Org", that gives Substring(2, 6-(-1)-3) =
-                                // "n=Jane".
-                                int OultookIndex = str.IndexOf("CN=");
+                                int OultookIndex = str.ToUpper().IndexOf("CN=");
                                 if  (str.Contains("/"))
                                 {
-                                    int index = str.IndexOf("/");
-                                    // Substring length is taken from the first '/' in the whole
-                                    // entry, not the first one after "CN=". If '/' comes before
-                                    // "CN=", the length is negative and Substring throws; the
-                                    // inner catch logs it and the entry is skipped.
+                                    int index = str.IndexOf("/", OultookIndex);
                                     string ReplaceAddress = str.Substring(OultookIndex + 3, index - OultookIndex - 3);
 
                                     if (ReplaceAddress != "")

@@ -24,6 +24,8 @@ namespace CheckLDAP.Tests
             Assert.Equal("Jane.Doe@example.com;John.Smith@example.com",
                 objFormat.checkLDAPAddress("CN=Jane Doe/O=Org;CN=John Smith/OU=Sales/O=Org"));
             Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("Jane_Doe/Org%Dom@host"));
+            Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("cn=Jane Doe/o=Org"));
+            Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("OU=Sales/CN=Jane Doe/O=Org"));
         }
 
         [Theory]
