@@ -98,9 +98,12 @@ namespace CheckLDAP
                             if (str.ToUpper().Contains("CN="))
                             {
                                 int OultookIndex = str.ToUpper().IndexOf("CN=");
-                                if  (str.Contains("/"))
+                                if  (OultookIndex >= 0)
                                 {
+                                    // With no '/' after "CN=", the name runs to the end of the entry.
                                     int index = str.IndexOf("/", OultookIndex);
+                                    if (index < 0)
+                                        index = str.Length;
                                     string ReplaceAddress = str.Substring(OultookIndex + 3, index - OultookIndex - 3);
 
                                     if (ReplaceAddress != "")
@@ -164,9 +167,10 @@ namespace CheckLDAP
                                     }
                                     else
                                     {
-                                        // An empty name after "CN=" appends the whole input
-                                        // string, not just this entry, and adds no ';' separator.
-                                        str_LDAPAddress = str_LDAPAddress + emailAddress;
+                                        // An empty name after "CN=" gives back the whole input
+                                        // string, and the rest of the list is not converted.
+                                        str_LDAPAddress = emailAddress;
+                                        break;
                                     }
                                 }
                             }
@@ -217,11 +221,14 @@ namespace CheckLDAP
                                     str_LDAPAddress = str_LDAPAddress + getSMTPAddress(str) + ";";
                                 }
 
-                                // The whole input is appended only while nothing has been
-                                // collected yet. A later entry that yields nothing then adds
-                                // nothing.
+                                // When nothing has been collected yet, the whole input is given
+                                // back and the rest of the list is not converted. A later entry
+                                // that yields nothing adds nothing.
                                 if (String.IsNullOrEmpty(str_LDAPAddress))
+                                {
                                     str_LDAPAddress = str_LDAPAddress + emailAddress;
+                                    break;
+                                }
                             }
                         }
                         catch (Exception eL)
@@ -261,10 +268,10 @@ namespace CheckLDAP
 
             try
             {
-                // Splitting on an empty separator array splits on whitespace. An underscore split
-                // is tried only when there is no whitespace. For example, "Jane_Doe" gives the
-                // parts "Jane" and "Doe".
-                ListOfAddress = p_emailAddress.Split(new char[0]);
+                // Leading and trailing whitespace is trimmed, then splitting on an empty separator
+                // array splits on whitespace. An underscore split is tried only when there is no
+                // whitespace. For example, "Jane_Doe" gives the parts "Jane" and "Doe".
+                ListOfAddress = p_emailAddress.Trim().Split(new char[0]);
 
                 if (ListOfAddress.Length <= 1 && p_emailAddress.Contains("_"))
                     ListOfAddress = p_emailAddress.Split(new char[] { '_' });

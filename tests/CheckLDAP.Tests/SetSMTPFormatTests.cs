@@ -26,6 +26,7 @@ namespace CheckLDAP.Tests
             Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("Jane_Doe/Org%Dom@host"));
             Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("cn=Jane Doe/o=Org"));
             Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("OU=Sales/CN=Jane Doe/O=Org"));
+            Assert.Equal("Jane.Doe@example.com", objFormat.checkLDAPAddress("CN=Jane Doe"));
         }
 
         [Theory]
@@ -53,6 +54,7 @@ namespace CheckLDAP.Tests
             Assert.Equal("jane@example.com", objFormat.checkLDAPAddress("cn=jane doe/o=org@host"));
             Assert.Equal("john@example.com", objFormat.checkLDAPAddress("John Smith/Org"));
             Assert.Equal("CN=Jane Doe/O=Org;CN=Nobody/O=Org", objFormat.checkLDAPAddress("CN=Jane Doe/O=Org;CN=Nobody/O=Org"));
+            Assert.Equal("Nobody/Org;John Smith/Org", objFormat.checkLDAPAddress("Nobody/Org;John Smith/Org"));
             Assert.Equal("CN=Nobody/O=Org", objFormat.getSMTPAddress("CN=Nobody/O=Org"));
         }
 
@@ -72,7 +74,7 @@ namespace CheckLDAP.Tests
             MemoryAppender objAppender = new MemoryAppender();
             BasicConfigurator.Configure(LogManager.GetRepository(typeof(SetSMTPFormat).Assembly), objAppender);
             SetSMTPFormat objFormat = new SetSMTPFormat("LI.firstname@domainname", "example.com", true);
-            Assert.Equal("S.John@example.com", objFormat.checkLDAPAddress("CN=Jane /O=Org;CN=John Smith/O=Org"));
+            Assert.Equal("S.John@example.com", objFormat.checkLDAPAddress("CN=Jane_/O=Org;CN=John Smith/O=Org"));
             Assert.Contains(objAppender.GetEvents(), e => e.Level == Level.Error && e.RenderedMessage.StartsWith("checkLDAPAddress ->"));
         }
     }
