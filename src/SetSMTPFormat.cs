@@ -268,13 +268,14 @@ namespace CheckLDAP
 
             try
             {
-                // Leading and trailing whitespace is trimmed, then splitting on an empty separator
-                // array splits on whitespace. An underscore split is tried only when there is no
+                // The name is trimmed once for both splits. Splitting on an empty separator array
+                // splits on whitespace. An underscore split is tried only when there is no
                 // whitespace. For example, "Jane_Doe" gives the parts "Jane" and "Doe".
-                ListOfAddress = p_emailAddress.Trim().Split(new char[0]);
+                string str_LDAPname = p_emailAddress.Trim();
+                ListOfAddress = str_LDAPname.Split(new char[0]);
 
-                if (ListOfAddress.Length <= 1 && p_emailAddress.Contains("_"))
-                    ListOfAddress = p_emailAddress.Split(new char[] { '_' });
+                if (ListOfAddress.Length <= 1 && str_LDAPname.Contains("_"))
+                    ListOfAddress = str_LDAPname.Split(new char[] { '_' });
 
                 str_LDAPfirstname = ListOfAddress[0].ToString();
 
