@@ -8,7 +8,7 @@ namespace CheckLDAP
     public class SetSMTPFormat
     {
         public static ILog m_objLogFile;
-        private string m_strSMTPForamt;
+        private string m_strSMTPFormat;
         private string m_strSMTPDomainName;
         private bool m_bLDAPCheck;
         private string m_strCSVFilePath;
@@ -19,7 +19,7 @@ namespace CheckLDAP
         /// </summary>
         public SetSMTPFormat()
         {
-            m_strSMTPForamt = null;
+            m_strSMTPFormat = null;
             m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
             m_objDictionary = null;
@@ -27,7 +27,7 @@ namespace CheckLDAP
         }
         public SetSMTPFormat(Dictionary<string, string> p_objDictionary, bool LDAPCheck)
         {
-            m_strSMTPForamt = null;
+            m_strSMTPFormat = null;
             m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
             m_objDictionary = null;
@@ -38,11 +38,11 @@ namespace CheckLDAP
         }
         public SetSMTPFormat(string p_SMTPFormat, string p_DomainName, bool LDAPCheck)
         {
-            m_strSMTPForamt = null;
+            m_strSMTPFormat = null;
             m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
             m_objDictionary = null;
-            m_strSMTPForamt = p_SMTPFormat;
+            m_strSMTPFormat = p_SMTPFormat;
             m_objDictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             m_strSMTPDomainName = p_DomainName;
             m_bLDAPCheck = LDAPCheck;
@@ -111,7 +111,7 @@ namespace CheckLDAP
                                         // A configured pattern or domain takes priority over the
                                         // address table. The table is consulted only when both are
                                         // null.
-                                        if (m_strSMTPForamt != null || m_strSMTPDomainName != null)
+                                        if (m_strSMTPFormat != null || m_strSMTPDomainName != null)
                                         {                                            
                                             ReplaceAddress = SetSMTPAddress(ReplaceAddress);
                                             str_LDAPAddress = str_LDAPAddress + ReplaceAddress + ";";
@@ -177,7 +177,7 @@ namespace CheckLDAP
                             else
                             {
                                 string strng = null;
-                                if (m_strSMTPForamt != null || m_strSMTPDomainName != null)
+                                if (m_strSMTPFormat != null || m_strSMTPDomainName != null)
                                 {
                                     if (str.Contains("/"))
                                         strng = str.Substring(0, str.IndexOf('/'));
@@ -305,7 +305,7 @@ namespace CheckLDAP
 
             // The match is exact and case-sensitive. An unrecognized or null pattern returns an
             // empty string, which the caller still appends followed by ';'.
-            switch (m_strSMTPForamt)
+            switch (m_strSMTPFormat)
             {
                 //Replaces SMTP email address as firstname@domainname.com
                 case "firstname@domainname":
