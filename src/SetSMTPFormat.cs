@@ -97,14 +97,14 @@ namespace CheckLDAP
                         {
                             if (str.ToUpper().Contains("CN="))
                             {
-                                int OultookIndex = str.ToUpper().IndexOf("CN=");
-                                if  (OultookIndex >= 0)
+                                int CNIndex = str.ToUpper().IndexOf("CN=");
+                                if  (CNIndex >= 0)
                                 {
                                     // With no '/' after "CN=", the name runs to the end of the entry.
-                                    int index = str.IndexOf("/", OultookIndex);
+                                    int index = str.IndexOf("/", CNIndex);
                                     if (index < 0)
                                         index = str.Length;
-                                    string ReplaceAddress = str.Substring(OultookIndex + 3, index - OultookIndex - 3);
+                                    string ReplaceAddress = str.Substring(CNIndex + 3, index - CNIndex - 3);
 
                                     if (ReplaceAddress != "")
                                     {
@@ -135,10 +135,10 @@ namespace CheckLDAP
                                                         // This drops everything from the last '@' so that
                                                         // "CN=Jane Doe/O=Org@host" can match the key
                                                         // "CN=Jane Doe/O=Org".
-                                                        String str1 = str.Remove(str.LastIndexOf('@'));
-                                                        if (m_objDictionary.ContainsKey(str1))
+                                                        String strWithoutHost = str.Remove(str.LastIndexOf('@'));
+                                                        if (m_objDictionary.ContainsKey(strWithoutHost))
                                                         {
-                                                            str_LDAPAddress = str_LDAPAddress + getSMTPAddress(str1) + ";";
+                                                            str_LDAPAddress = str_LDAPAddress + getSMTPAddress(strWithoutHost) + ";";
                                                         }
                                                         else
                                                         {
@@ -176,14 +176,14 @@ namespace CheckLDAP
                             }
                             else
                             {
-                                string strng = null;
+                                string str_LDAPname = null;
                                 if (m_strSMTPFormat != null || m_strSMTPDomainName != null)
                                 {
                                     if (str.Contains("/"))
-                                        strng = str.Substring(0, str.IndexOf('/'));
-                                    if (!string.IsNullOrEmpty(strng))
+                                        str_LDAPname = str.Substring(0, str.IndexOf('/'));
+                                    if (!string.IsNullOrEmpty(str_LDAPname))
                                     {
-                                        str_LDAPAddress = str_LDAPAddress + SetSMTPAddress(strng) + ";";
+                                        str_LDAPAddress = str_LDAPAddress + SetSMTPAddress(str_LDAPname) + ";";
                                     }
                                 }
                                 else if (str.Contains("/"))
@@ -192,27 +192,27 @@ namespace CheckLDAP
                                     // entry. For example, "Jane Doe/Org" becomes "CN=Jane
                                     // Doe/O=Org". Every '/' becomes "/O=", so "A/B/C" becomes
                                     // "CN=A/O=B/O=C".
-                                    strng = "CN=" + str;
-                                    strng = strng.Replace("/", "/O=");
+                                    str_LDAPname = "CN=" + str;
+                                    str_LDAPname = str_LDAPname.Replace("/", "/O=");
 
                                     //Checked if contains @ or % and removed data from string accordingly
-                                    if (strng.Contains("@"))
+                                    if (str_LDAPname.Contains("@"))
                                     {
-                                        strng = strng.Remove(strng.LastIndexOf('@'));
+                                        str_LDAPname = str_LDAPname.Remove(str_LDAPname.LastIndexOf('@'));
                                     }
                                  
                                     // Text from the last '%' onward is cut, and underscores become
                                     // spaces. For example, "CN=Jane_Doe/O=Org%Dom" becomes
                                     // "CN=Jane Doe/O=Org".
-                                    if (strng.Contains("%"))
+                                    if (str_LDAPname.Contains("%"))
                                     {
-                                        strng = strng.Remove(strng.LastIndexOf('%'));
-                                        strng = strng.Replace("_", " ");
+                                        str_LDAPname = str_LDAPname.Remove(str_LDAPname.LastIndexOf('%'));
+                                        str_LDAPname = str_LDAPname.Replace("_", " ");
                                     }
                                    
-                                    if (m_objDictionary.Count > 0 && m_objDictionary.ContainsKey(strng))
+                                    if (m_objDictionary.Count > 0 && m_objDictionary.ContainsKey(str_LDAPname))
                                     {
-                                        str_LDAPAddress = str_LDAPAddress + getSMTPAddress(strng) + ";";
+                                        str_LDAPAddress = str_LDAPAddress + getSMTPAddress(str_LDAPname) + ";";
                                     }
                                 }
                                 else if (m_objDictionary.Count > 0 && m_objDictionary.ContainsKey(str))
@@ -264,7 +264,7 @@ namespace CheckLDAP
             string str_LDAPAddress = "";
             string str_LDAPfirstname = "";
             string str_LDAPlastname = "";
-            string[] ListOfAddress;
+            string[] ListOfNameParts;
 
             try
             {
@@ -272,18 +272,18 @@ namespace CheckLDAP
                 // splits on whitespace. An underscore split is tried only when there is no
                 // whitespace. For example, "Jane_Doe" gives the parts "Jane" and "Doe".
                 string str_LDAPname = p_emailAddress.Trim();
-                ListOfAddress = str_LDAPname.Split(new char[0]);
+                ListOfNameParts = str_LDAPname.Split(new char[0]);
 
-                if (ListOfAddress.Length <= 1 && str_LDAPname.Contains("_"))
-                    ListOfAddress = str_LDAPname.Split(new char[] { '_' });
+                if (ListOfNameParts.Length <= 1 && str_LDAPname.Contains("_"))
+                    ListOfNameParts = str_LDAPname.Split(new char[] { '_' });
 
-                str_LDAPfirstname = ListOfAddress[0].ToString();
+                str_LDAPfirstname = ListOfNameParts[0].ToString();
 
                 // With more than two parts, middle names are dropped, since only the first and
                 // last parts are used. A single non-empty part is used as both first and last
                 // name, so "Jane" with "firstname.lastname@domainname" gives "Jane.Jane@domain".
-                if (ListOfAddress.Length > 1)
-                    str_LDAPlastname = ListOfAddress[ListOfAddress.Length - 1].ToString();
+                if (ListOfNameParts.Length > 1)
+                    str_LDAPlastname = ListOfNameParts[ListOfNameParts.Length - 1].ToString();
                 else if (!string.IsNullOrEmpty(str_LDAPfirstname))
                     str_LDAPlastname = str_LDAPfirstname;
                 else
