@@ -22,7 +22,6 @@ namespace CheckLDAP
             m_strSMTPFormat = null;
             m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
-            m_objDictionary = null;
             m_objDictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
         public SetSMTPFormat(Dictionary<string, string> p_objDictionary, bool LDAPCheck)
@@ -30,7 +29,6 @@ namespace CheckLDAP
             m_strSMTPFormat = null;
             m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
-            m_objDictionary = null;
             m_bLDAPCheck = LDAPCheck;
             // The table is copied with case-insensitive keys. Later changes to the caller's
             // dictionary are not seen. If the caller's keys differ only by case, the copy throws.
@@ -38,10 +36,7 @@ namespace CheckLDAP
         }
         public SetSMTPFormat(string p_SMTPFormat, string p_DomainName, bool LDAPCheck)
         {
-            m_strSMTPFormat = null;
-            m_strSMTPDomainName = null;
             m_strCSVFilePath = null;
-            m_objDictionary = null;
             m_strSMTPFormat = p_SMTPFormat;
             m_objDictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             m_strSMTPDomainName = p_DomainName;
@@ -277,13 +272,13 @@ namespace CheckLDAP
                 if (ListOfNameParts.Length <= 1 && str_LDAPname.Contains("_"))
                     ListOfNameParts = str_LDAPname.Split(new char[] { '_' });
 
-                str_LDAPfirstname = ListOfNameParts[0].ToString();
+                str_LDAPfirstname = ListOfNameParts[0];
 
                 // With more than two parts, middle names are dropped, since only the first and
                 // last parts are used. A single non-empty part is used as both first and last
                 // name, so "Jane" with "firstname.lastname@domainname" gives "Jane.Jane@domain".
                 if (ListOfNameParts.Length > 1)
-                    str_LDAPlastname = ListOfNameParts[ListOfNameParts.Length - 1].ToString();
+                    str_LDAPlastname = ListOfNameParts[ListOfNameParts.Length - 1];
                 else if (!string.IsNullOrEmpty(str_LDAPfirstname))
                     str_LDAPlastname = str_LDAPfirstname;
                 else
