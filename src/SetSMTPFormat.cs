@@ -288,7 +288,7 @@ namespace CheckLDAP
             }
             catch (Exception e)
             {
-                // If p_emailAddress is null, Split throws and is logged here. Both names stay
+                // If p_emailAddress is null, Trim throws and is logged here. Both names stay
                 // empty, so the patterns below that index [0] throw out of this method.
                 m_objLogFile.Error("str_LDAPreplace -> " + e.Message);
                 m_objLogFile.Error("Stack Strace :: " + e.StackTrace);
